@@ -22,6 +22,7 @@ namespace Seagull.PrinterDriver.UpdateAlert
             static IHostBuilder CreateHostBuilder(IConfiguration configuration, string[] args)
             {
                 return Host.CreateDefaultBuilder(args)
+                    .ConfigureAppConfiguration(builder => builder.AddConfiguration(configuration))
                     .ConfigureServices((hostContext, services) =>
                     {
                         services.AddScoped<ILocalDataOperations, LocalDataOperations>();
