@@ -16,6 +16,12 @@ public abstract class TestEnvironment : IDisposable
         Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Seagull", "Drivers", "Notifications");
 
     /// <summary>
+    /// The folder of the registry stand-in.
+    /// </summary>
+    private static readonly string RegistryFolderPath = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Registry");
+
+    /// <summary>
     /// Starts each test without files left by another.
     /// </summary>
     protected TestEnvironment() => Clean();
@@ -37,5 +43,6 @@ public abstract class TestEnvironment : IDisposable
     private static void Clean()
     {
         if (Directory.Exists(NotificationsFolderPath)) Directory.Delete(NotificationsFolderPath, true);
+        if (Directory.Exists(RegistryFolderPath)) Directory.Delete(RegistryFolderPath, true);
     }
 }
