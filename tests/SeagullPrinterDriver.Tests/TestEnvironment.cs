@@ -38,7 +38,7 @@ public abstract class TestEnvironment : IDisposable
         .Build();
 
     /// <inheritdoc/>
-    public void Dispose() => Clean();
+    public virtual void Dispose() => Clean();
 
     private static void Clean()
     {
