@@ -9,17 +9,12 @@ namespace Seagull.PrinterDriver.Tests;
 /// </summary>
 public abstract class TestEnvironment : IDisposable
 {
+    private static readonly string CommonApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+
     /// <summary>
     /// The folder of PrintJobs.json, TempPrintJobs.json and the logs.
     /// </summary>
-    protected static readonly string NotificationsFolderPath = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Seagull", "Drivers", "Notifications");
-
-    /// <summary>
-    /// The folder of the registry stand-in.
-    /// </summary>
-    private static readonly string RegistryFolderPath = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Registry");
+    protected static readonly string NotificationsFolderPath = Path.Combine(CommonApplicationData, "Seagull", "Drivers", "Notifications");
 
     /// <summary>
     /// Starts each test without files left by another.
@@ -42,7 +37,11 @@ public abstract class TestEnvironment : IDisposable
 
     private static void Clean()
     {
-        if (Directory.Exists(NotificationsFolderPath)) Directory.Delete(NotificationsFolderPath, true);
-        if (Directory.Exists(RegistryFolderPath)) Directory.Delete(RegistryFolderPath, true);
+        // the program's folder and the registry stand-in's
+        foreach (string folder in new[] { "Seagull", "Registry" })
+        {
+            string folderPath = Path.Combine(CommonApplicationData, folder);
+            if (Directory.Exists(folderPath)) Directory.Delete(folderPath, true);
+        }
     }
 }
