@@ -59,7 +59,8 @@ public class PrintJobQueueProcessorTests : TestEnvironment
         _registryOperations.SetRegistryValues("Software\\Seagull Scientific\\Common", "Telemetry", "0");
         await _processor.StartAsync(CancellationToken.None);
 
-        await SendAsync(Job(2));
+        // the service closes the pipe without reading it, so the write may find it broken
+        await Record.ExceptionAsync(() => SendAsync(Job(2)));
         await Task.Delay(1000);
         await _processor.StopAsync(CancellationToken.None);
 
