@@ -14,13 +14,13 @@ namespace Seagull.PrinterDriver.CustomLogger
         private static string _defaultLogFilePath = @"C:\Logs";
 
         // Constructor to initialize the logger
-        public Logger(IConfiguration configuration, string driver)
+        public Logger(IConfiguration configuration, string source)
         {
             try
             {
                 _logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                            "Seagull", "Drivers", "Notifications", "Logs", $"{driver}.txt");
-                _source = @driver;
+                                            "Seagull", "Drivers", "Notifications", "Logs", $"{source}.txt");
+                _source = source;
 
                 // Add file logging configuration
                 if (!bool.TryParse(configuration["Logging:EnableFileLogging"], out _enableFileLogging))

@@ -43,10 +43,10 @@ public class CloudOperations : ICloudOperations
         public bool ItsTimeToSync()
         {
 
-            bool done = _localOperations.TempPrintJobFileExistsWithData().Result;
-            if (done)
+            bool tempFileHasData = _localOperations.TempPrintJobFileExistsWithData().Result;
+            if (tempFileHasData)
             {
-                return done;
+                return tempFileHasData;
             }
 
             int frequency = _registryOperations.GetFrequency();
@@ -82,7 +82,7 @@ public class CloudOperations : ICloudOperations
 
             string language = string.Empty;
             string userName = string.Empty;
-            string pcNname = string.Empty;
+            string pcName = string.Empty;
             string pcDomain = string.Empty;
             string winVersion = Environment.OSVersion.ToString();
             string pcRam = _localOperations.GetRAM();
@@ -101,7 +101,7 @@ public class CloudOperations : ICloudOperations
             md.BTEdition = barTenderEdition;
             md.BTSNum = barTenderSerialNumber;
             md.BTMaintExp = barTenderMaintenanceExpirationDate;
-            md.PCName = pcNname;
+            md.PCName = pcName;
             md.UserName = userName;
 
             md.PrintJobs = printJobs != null ? printJobs.ToList() : null;

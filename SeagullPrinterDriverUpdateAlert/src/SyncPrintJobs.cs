@@ -42,8 +42,8 @@ public class SyncPrintJobs : BackgroundService
     {
         while (!stoppingToken.IsCancellationRequested)
         {
-           var telemetryIsActiveAsync = await _localDataOperations.TelemetryIsActiveAsync();
-            if (telemetryIsActiveAsync && _cloudOperations.ItsTimeToSync())
+           var telemetryIsActive = await _localDataOperations.TelemetryIsActiveAsync();
+            if (telemetryIsActive && _cloudOperations.ItsTimeToSync())
             {
                 await SyncData(stoppingToken);
             }

@@ -9,29 +9,29 @@ namespace Seagull.PrinterDriver.Operations.Utils;
 
 public class DataTool
 {
-    public static List<T> LoadData<T>(string p)
+    public static List<T> LoadData<T>(string filePath)
     {
-        if (!File.Exists(p))
+        if (!File.Exists(filePath))
         {
             return new List<T>();
         }
 
-        string content = File.ReadAllText(p);
+        string content = File.ReadAllText(filePath);
         var option = new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true, TypeInfoResolver = JsonContext.Default };
 
         return JsonSerializer.Deserialize<List<T>>(content, option) ?? new List<T>();
     }
 
-    public static void SaveData<T>(string p, List<T> data)
+    public static void SaveData<T>(string filePath, List<T> data)
     {
         var option = new System.Text.Json.JsonSerializerOptions { WriteIndented = true, PropertyNameCaseInsensitive = false, TypeInfoResolver = JsonContext.Default };
-        if (!File.Exists(p))
+        if (!File.Exists(filePath))
         {
             var emptyJson = JsonSerializer.Serialize(new object[] { }, option);
-            File.WriteAllText(p, emptyJson);
+            File.WriteAllText(filePath, emptyJson);
         }
         var json = JsonSerializer.Serialize(data, option);
-        File.WriteAllText(p, json);
+        File.WriteAllText(filePath, json);
     }
 
     public static async Task SaveDataAsync<T>(string filePath, List<T> data)
@@ -90,11 +90,11 @@ public class DataTool
 
     }
 
-    public static T? FindExisting<T>(List<T> items, T job, HashSet<string> propertiesToCompare)
+    public static T? FindExisting<T>(List<T> items, T job, HashSet<string> propsToExclude)
     {
         foreach (T item in items)
         {
-            if (ComparisonTool.ArePropertiesEqual(item, job, propertiesToCompare))
+            if (ComparisonTool.ArePropertiesEqual(item, job, propsToExclude))
                 return item;
         }
         return default(T);  // Retorna null o el valor por defecto para el tipo T
