@@ -28,10 +28,9 @@ public class CloudOperations : ICloudOperations
         {
             _localOperations = localOperations;
             _registryOperations = registryOperations;
-            var httpClientHandler = new HttpClientHandler();
-            _httpClient = new HttpClient(httpClientHandler);
+            _httpClient = new HttpClient(new HttpClientHandler());
             _localOperations.GetLogsFolderPath();
-            _logger = new Logger(configuration, $"CloudOperations");
+            _logger = new Logger(configuration, "CloudOperations");
             _logger.Debug("Starting CloudOperations");
         }
 
@@ -57,12 +56,11 @@ public class CloudOperations : ICloudOperations
             }
             else
             {
-                DateTime lastSyncValue = new DateTime(lastSync.Value.Ticks, lastSync.Value.Kind);
-                var nextSync = lastSyncValue.AddSeconds(frequency);
+                var nextSync = lastSync.Value.AddSeconds(frequency);
                 bool timeToSync = DateTime.Now >= nextSync;
                 if (timeToSync)
                 {
-                    _logger.Debug($"Last sync:{lastSync.ToString()}- Frequency: {frequency}- Next sync:{nextSync} - It's time to sync!");
+                    _logger.Debug($"Last sync:{lastSync}- Frequency: {frequency}- Next sync:{nextSync} - It's time to sync!");
                 }
                 return timeToSync;
 
@@ -128,8 +126,8 @@ public class CloudOperations : ICloudOperations
                 };
                 var jsonContent = new StringContent(JsonSerializer.Serialize(md, options), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await _httpClient.PostAsync(telemetryUrl, jsonContent);
-                _logger.Debug($"Status: {response.StatusCode.ToString()}- Response: {response.RequestMessage?.ToString()}");
-                string result = await response.Content.ReadAsStringAsync();
+                _logger.Debug($"Status: {response.StatusCode}- Response: {response.RequestMessage?.ToString()}");
+                await response.Content.ReadAsStringAsync();
                 return response.IsSuccessStatusCode;
             }
             catch (Exception ex)

@@ -42,7 +42,7 @@ public class LocalDataOperations : ILocalDataOperations
             _logsFolderPath = Path.Combine(_notificationsFolderPath, "Logs");
 
             
-            _logger = new Logger(configuration,$"LocalDataOperations");
+            _logger = new Logger(configuration, "LocalDataOperations");
             _logger.Debug("Starting Local Data Operations");
             _validators = new Validators(_logger);
         }
@@ -94,8 +94,7 @@ public class LocalDataOperations : ILocalDataOperations
             // Check if the print job already exists
             if (existingPrintJob!=null)
             {
-                var pj = existingPrintJob;
-                pj.Count ++;
+                existingPrintJob.Count++;
                 existingPrintJob.Driver.Pages += printJob.Driver.Pages;
             }
             else

@@ -21,10 +21,7 @@ public class RegistryOperations : IRegistryOperations
         /// </summary>
         public RegistryOperations(IConfiguration configuration)
         {
-            var specialFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var NotificationsFolderPath = Path.Combine(specialFolder, "Seagull", "Drivers", "Notifications");
-            var _logsFolderPath = Path.Combine(NotificationsFolderPath, "Logs");
-            _logger = new Logger(configuration, $"RegistryOperations");
+            _logger = new Logger(configuration, "RegistryOperations");
             _logger.Debug("Starting  RegistryOperations");
         }
 
@@ -40,7 +37,6 @@ public class RegistryOperations : IRegistryOperations
             {
                 using (var key = Registry.LocalMachine.CreateSubKey(keyPath))
                 {
-                    var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                     var security = new RegistrySecurity();
                     var rule = new RegistryAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null),
                         RegistryRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
@@ -263,7 +259,7 @@ public class RegistryOperations : IRegistryOperations
         public int? GetMaxRetryPeriod()
         {
             string maxRetryPeriod = GetRegistryValues("Software\\Seagull Scientific\\Drivers\\Notifications", "MaxRetryPeriod");
-            if (maxRetryPeriod != null && int.TryParse(maxRetryPeriod.ToString(), out int result))
+            if (maxRetryPeriod != null && int.TryParse(maxRetryPeriod, out int result))
             {
                 return result;
             }
@@ -277,7 +273,7 @@ public class RegistryOperations : IRegistryOperations
         public int? GetRetryDelay()
         {
             string retryPeriod = GetRegistryValues("Software\\Seagull Scientific\\Drivers\\Notifications", "RetryDelay");
-            if (retryPeriod != null && int.TryParse(retryPeriod.ToString(), out int result))
+            if (retryPeriod != null && int.TryParse(retryPeriod, out int result))
             {
                 return result;
             }
@@ -411,26 +407,24 @@ public class RegistryOperations : IRegistryOperations
         /// </returns>
         public bool GetTelemetryKey()
         {
-            bool trueValue = true;
-
             string value = GetRegistryValues("Software\\Seagull Scientific\\Common", "Telemetry");
 
             if (value == null)
             {
-                return trueValue;
+                return true;
             }
 
             // Try to convert the value to an integer
-            if (!int.TryParse(value.ToString(), out int numericValue))
+            if (!int.TryParse(value, out int numericValue))
             {
                 _logger.Debug("Invalid telemetry value in the registry: " + value + ". Could not convert to integer.");
-                return trueValue;
+                return true;
             }
 
             if (numericValue != 0 && numericValue != 1)
             {
                 _logger.Debug($"Invalid telemetry value in the registry: {numericValue}. Expected 0 or 1.");
-                return trueValue;
+                return true;
             }
 
             return numericValue == 1;

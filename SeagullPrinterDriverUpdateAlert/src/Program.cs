@@ -14,7 +14,7 @@ namespace Seagull.PrinterDriver.UpdateAlert
         {
             var configuration = new ConfigurationBuilder()
                .SetBasePath(AppDomain.CurrentDomain.BaseDirectory)
-               .AddJsonFile($"appsettings.json", optional: true, reloadOnChange: true)
+               .AddJsonFile("appsettings.json", optional: true, reloadOnChange: true)
                .Build();
 
             await CreateHostBuilder(configuration, args).Build().RunAsync();
