@@ -72,14 +72,14 @@ public class LocalDataOperations : ILocalDataOperations
         {
             if (!File.Exists(_printJobsFilePath))
             {
-                await DataTool.CreateFileAsync(_printJobsFilePath, "PrintJobs.json");
+                await DataTool.CreateFileAsync("PrintJobs.json", _notificationsFolderPath);
             }
             else
             {
                 if (!Validators.IsValidJsonFile<List<PrintJobData>>(_printJobsFilePath))
                 {
                     _logger.Error($"Invalid JSON content in {_printJobsFilePath}. Reinitializing the file.");
-                    await DataTool.CreateFileAsync(_printJobsFilePath, "c");
+                    await DataTool.CreateFileAsync("PrintJobs.json", _notificationsFolderPath);
                 }
             }
 
